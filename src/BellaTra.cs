@@ -12,6 +12,11 @@ using System.Xml;
 
 namespace HeadSets.Fenlanix
 {
+    using HeadSet;
+    using HeadSet.Log;
+    using static HeadSet.LogExtension;
+    using static HeadSet.HeadSetMgr;
+
     // コールセンター向け SC 60 / 60 USB ML
     // コールセンター向け SC 75 / 75 USB ML
     // ビジネス向け MB Pro 1

@@ -81,6 +81,8 @@ namespace HeadSets.Fenlanix
 
         FenlanixTimeoutError = 1003,
 
-        FenlanixAckError = 1004
+        FenlanixAckError = 1004,
+
+        CausedSystemError = 1005
     };
 }
