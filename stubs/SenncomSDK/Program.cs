@@ -22,6 +22,8 @@ namespace SenncomSDK
     {
         private static readonly List<Socket> connections = new List<Socket>();
 
+        private static TcpListener listener;
+
         private static int Main()
         {
             string runtime = Process.GetCurrentProcess().MainModule.FileName;
@@ -30,18 +32,26 @@ namespace SenncomSDK
                 return RunAsSenncomSDK(runtime);
             }
 
-            var listener = new TcpListener(IPAddress.Loopback, GetPort());
+            listener = new TcpListener(IPAddress.Loopback, GetPort());
             listener.Start();
-            while (true)
+            try
             {
-                Socket connection = listener.AcceptSocket();
-                lock (connections)
+                while (true)
                 {
-                    connections.Add(connection);
-                }
+                    Socket connection = listener.AcceptSocket();
+                    lock (connections)
+                    {
+                        connections.Add(connection);
+                    }
 
-                Send(connection, Message(new XElement("EvtSocketConnected", new XElement("ReturnCode", 0))));
-                new Thread(() => Serve(connection)).Start();
+                    Send(connection, Message(new XElement("EvtSocketConnected", new XElement("ReturnCode", 0))));
+                    new Thread(() => Serve(connection)) { IsBackground = true }.Start();
+                }
+            }
+            catch (SocketException)
+            {
+                // The listener stopped: the last connection closed.
+                return 0;
             }
         }
 
@@ -119,7 +129,7 @@ namespace SenncomSDK
                 connections.Remove(connection);
                 if (connections.Count == 0)
                 {
-                    Environment.Exit(0);
+                    listener.Stop();
                 }
             }
         }
