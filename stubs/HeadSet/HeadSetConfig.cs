@@ -117,7 +117,6 @@ namespace HeadSet
             }
             catch (Exception e) when (e is FormatException || e is OverflowException || e is InvalidCastException)
             {
-                Logging.WriteTrace(name, "bad value kept the default: " + text);
                 return defaultValue;
             }
         }
