@@ -216,7 +216,7 @@ namespace HeadSets.Fenlanix
             }
             catch (Exception e)
             {
-                Logging.WriteError(Tag, SdkConnectReadyInterval, e.Message);
+                Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, e.Message);
             }
 
             return ret;
@@ -291,7 +291,7 @@ namespace HeadSets.Fenlanix
             {
                 SFId = 0,
                 CallId = 0,
-                CallerName = 0,
+                CallerName = string.Empty,
                 ReqId = 0
             }) != 0)
             {
@@ -333,7 +333,7 @@ namespace HeadSets.Fenlanix
             {
                 SFId = 0,
                 CallId = 0,
-                CallerName = 0,
+                CallerName = string.Empty,
                 ReqId = 0
             }) != 0)
             {
@@ -451,7 +451,7 @@ namespace HeadSets.Fenlanix
                 OffHookSupport = "Yes"
             }) != 0)
             {
-                Logging.WriteError(Tag, SdkConnectReadyInterval, "ReqEstablishConnection Send Error");
+                Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "ReqEstablishConnection Send Error");
                 return -1;
             }
 
@@ -472,7 +472,7 @@ namespace HeadSets.Fenlanix
                 ReqId = 0
             }) != 0)
             {
-                Logging.WriteError(Tag, SdkConnectReadyInterval, "ReqSFLoggedIn Send Error");
+                Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "ReqSFLoggedIn Send Error");
                 return -1;
             }
 
@@ -494,7 +494,7 @@ namespace HeadSets.Fenlanix
                 CallId = 0
             }) != 0)
             {
-                Logging.WriteError(Tag, SdkConnectReadyInterval, "ReqHeldCallResumed Send Error");
+                Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "ReqHeldCallResumed Send Error");
                 return -1;
             }
 
@@ -522,7 +522,7 @@ namespace HeadSets.Fenlanix
                 ReturnCode = 0
             }) != 0)
             {
-                Logging.WriteError(Tag, SdkConnectReadyInterval, "RespOffHook Send Error");
+                Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "RespOffHook Send Error");
                 return -1;
             }
 
@@ -1078,7 +1078,7 @@ namespace HeadSets.Fenlanix
                 // SDK実行確認（無ければ起動）
                 if (StartSDKRetry() != 0)
                 {
-                    Logging.WriteError(Tag, SdkConnectReadyInterval, "StartSDKRetry Error");
+                    Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "StartSDKRetry Error");
                     return -1;
                 }
 
@@ -1111,7 +1111,7 @@ namespace HeadSets.Fenlanix
                 // and only reconnects it.
                 if (mode == Mode.INITIALIZE && !client.Initialize(port, retryCnt, connectTimeout, sendTimeout))
                 {
-                    Logging.WriteError(Tag, SdkConnectReadyInterval, "Socket Create Error");
+                    Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "Socket Create Error");
                     return -1;
                 }
 
@@ -1124,13 +1124,13 @@ namespace HeadSets.Fenlanix
                     // 接続前にSDKの起動状態を再確認する
                     if (StartSDKRetry() != 0)
                     {
-                        Logging.WriteError(Tag, SdkConnectReadyInterval, "StartSDKRetry Error");
+                        Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "StartSDKRetry Error");
                         return -1;
                     }
 
                     if (!client.ConnectRetry())
                     {
-                        Logging.WriteError(Tag, SdkConnectReadyInterval, "Socket Connect Error");
+                        Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "Socket Connect Error");
                         return -1;
                     }
 
@@ -1140,7 +1140,7 @@ namespace HeadSets.Fenlanix
             }
             catch (Exception e)
             {
-                Logging.WriteError(Tag, SdkConnectReadyInterval, e.Message);
+                Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, e.Message);
                 return -1;
             }
 
@@ -1216,14 +1216,14 @@ namespace HeadSets.Fenlanix
                     break;
                 }
 
-                Logging.WriteError(Tag, SdkConnectReadyInterval, "SDK Exec:NG");
+                Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "SDK Exec:NG");
                 SdkExeRecovery++;
             }
 
             // リトライ回数が実行回数より多い場合は起動失敗で終了する（SDKのリカバリしない限り復旧しないのでシステム毎死して復旧を依頼する）
             if (SdkExeRecovery >= retryCnt)
             {
-                Logging.WriteError(Tag, SdkConnectReadyInterval, "FenlanixSDKRetryCntOver");
+                Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "FenlanixSDKRetryCntOver");
                 return -1;
             }
 
@@ -1239,7 +1239,7 @@ namespace HeadSets.Fenlanix
 
             if (!File.Exists(sdkExePathName))
             {
-                Logging.WriteError(Tag, SdkConnectReadyInterval, "Get SDK Path Error");
+                Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "Get SDK Path Error");
                 return -1;
             }
 
@@ -1264,7 +1264,7 @@ namespace HeadSets.Fenlanix
                     // 起動失敗
                     if (ret != 0)
                     {
-                        Logging.WriteError(Tag, SdkConnectReadyInterval, "ProcessStart:NG");
+                        Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "ProcessStart:NG");
                         return ret;
                     }
 
@@ -1278,7 +1278,7 @@ namespace HeadSets.Fenlanix
             // 起動待ち回数を超えたのでエラー
             if (!sdkExec)
             {
-                Logging.WriteError(Tag, SdkConnectReadyInterval, "IsSDKProcess:" + sdkExec);
+                Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "IsSDKProcess:" + sdkExec);
                 return -1;
             }
 
@@ -1356,7 +1356,7 @@ namespace HeadSets.Fenlanix
 
             if (!start)
             {
-                Logging.WriteError(Tag, SdkConnectReadyInterval, "Process Start Error");
+                Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "Process Start Error");
                 return -1;
             }
 

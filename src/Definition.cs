@@ -71,7 +71,7 @@ namespace HeadSets.Fenlanix
         /// Caller name
         /// </summary>
         [XmlElement("CallerName")]
-        public int CallerName { get; set; }
+        public string CallerName { get; set; }
 
         /// <summary>
         /// Req Id
@@ -102,7 +102,7 @@ namespace HeadSets.Fenlanix
         /// Caller name
         /// </summary>
         [XmlElement("CallerName")]
-        public int CallerName { get; set; }
+        public string CallerName { get; set; }
 
         /// <summary>
         /// Req Id

@@ -24,12 +24,10 @@ namespace HeadSets.Fenlanix
 
         private readonly byte[] Buffer = new byte[BufferSize];
 
-        /// <summary>
-        /// Static, so every instance shares these two events. Connects or sends running at the same
-        /// time on different instances set and reset each other's signal.
-        /// </summary>
-        private static readonly ManualResetEvent connectComplete = new ManualResetEvent(false);
-        private static readonly ManualResetEvent sendComplete = new ManualResetEvent(false);
+        private readonly ManualResetEvent connectComplete = new ManualResetEvent(false);
+        private readonly ManualResetEvent sendComplete = new ManualResetEvent(false);
+        // Runs this instance's sends one at a time, in the order they were asked for
+        private readonly TaskFactory sendTasks = new TaskFactory(new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler);
 
         public EventHandler<string> DataReceived;
         public EventHandler Disconnected;
@@ -65,6 +63,7 @@ namespace HeadSets.Fenlanix
             this.ConnectRetryCnt = connectRetryCnt;
             this.ConnectTimeout = connectTimeout;
             this.SendTimeout = sendTimeout;
+            this.Complete = false;
 
             //IPエンドポイントを設定
             this.ServerIPEndPoint = new IPEndPoint(IPAddress.Loopback, this.Port);
@@ -256,9 +255,9 @@ namespace HeadSets.Fenlanix
 
             try
             {
-                // Sending runs on the thread pool and Send returns at once. The catch below sees
-                // only failures to start the task, not errors inside it.
-                Task.Run(() =>
+                // Sending runs on the thread pool, one message after another, and Send returns at
+                // once. The catch below sees only failures to start the task, not errors inside it.
+                sendTasks.StartNew(() =>
                 {
                     // ソケット準備
                     if (this.Socket != null)
@@ -267,16 +266,26 @@ namespace HeadSets.Fenlanix
                         Byte[] sendBytes = encoding.GetBytes(message);
 
                         sendComplete.Reset();
-                        Socket.BeginSend(sendBytes, 0, sendBytes.Length, SocketFlags.None, this.SendCallback, this.Socket);
-                        // SendCallback sets the event only on success. A failed send also times
-                        // out here, so SendErrored can be raised twice for one message.
+                        try
+                        {
+                            Socket.BeginSend(sendBytes, 0, sendBytes.Length, SocketFlags.None, this.SendCallback, this.Socket);
+                        }
+                        catch (Exception e)
+                        {
+                            // A socket that is not connected, as while recovering, fails here
+                            Logging.WriteError(BellaTra.Tag, 1003, e.Message);
+                            SendErrored?.Invoke(this, new EventArgs());
+                            return;
+                        }
+                        // SendCallback sets the event also when it reports a failed send, so only
+                        // a send that never completes times out here.
                         if (!sendComplete.WaitOne(this.SendTimeout))
                         {
                             Logging.WriteError(BellaTra.Tag, 1003, "SendTimeout");
                             SendErrored?.Invoke(this, new EventArgs());
                         }
-                        // Keeps a gap of SendInterval milliseconds after each send before this
-                        // task ends.
+                        // Keeps a gap of SendInterval milliseconds after each send before the
+                        // next one starts.
                         Thread.Sleep(SendInterval);
 
                     }
@@ -304,6 +313,7 @@ namespace HeadSets.Fenlanix
             {
                 Logging.WriteError(BellaTra.Tag, 1003, e.Message);
                 SendErrored?.Invoke(this, new EventArgs());
+                sendComplete.Set();
             }
         }
 
@@ -319,8 +329,8 @@ namespace HeadSets.Fenlanix
                 int ret = -1;
                 ret = sock.EndReceive(asyncResult);
 
-                // A zero-byte read means the peer closed the connection. The receive loop ends
-                // here without raising Disconnected.
+                // A zero-byte read means the peer closed the connection, which raises Disconnected
+                // as a reset does.
                 if (ret > 0)
                 {
                     // Each read is decoded on its own. A message split across reads, or several
@@ -337,6 +347,11 @@ namespace HeadSets.Fenlanix
                     // returns, so the buffer is not overwritten while the handler runs.
                     sock.BeginReceive(this.Buffer, 0, this.Buffer.Length, 0, new AsyncCallback(this.ReceiveCallback), sock);
 
+                }
+                else if (!Complete)
+                {
+                    this.Socket.Disconnect(true);
+                    Disconnected?.Invoke(this, new EventArgs());
                 }
             }
             catch (SocketException se)

@@ -7,7 +7,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Xml.Serialization;
 using HeadSet;
+using HeadSets.Fenlanix;
 using Xunit;
 
 namespace Tests
@@ -79,6 +81,9 @@ namespace Tests
 
             Assert.Equal(0, plugIn.HeadSet.OutgoingCall());
             Assert.Equal(new[] { HeadSetEvent.EventOutCallStart, HeadSetEvent.EventMuteOn }, plugIn.Next(2));
+
+            // The request carries the caller's name as text
+            Assert.Equal("Alice", Read<ReqOutgoingCall>("<ReqOutgoingCall><CallerName>Alice</CallerName></ReqOutgoingCall>").CallerName);
         }
 
         [Fact]
@@ -95,6 +100,7 @@ namespace Tests
         {
             Assert.Equal(0, plugIn.HeadSet.IncomingCall());
             Assert.Equal(HeadSetEvent.EventInCallStart, plugIn.Next());
+            Assert.Equal("Alice", Read<ReqIncomingCall>("<ReqIncomingCall><CallerName>Alice</CallerName></ReqIncomingCall>").CallerName);
         }
 
         [Fact]
@@ -121,6 +127,17 @@ namespace Tests
             Assert.Equal(HeadSetEvent.EventMuteOn, plugIn.Next());
             Assert.Equal(0, plugIn.HeadSet.MuteOff());
             Assert.Equal(HeadSetEvent.EventMuteOff, plugIn.Next());
+
+            // Asked for at once, they are sent in the order asked and apart, so each answer comes alone
+            int since = Host.TraceLength;
+            for (int i = 0; i < 5; i++)
+            {
+                plugIn.HeadSet.MuteOn();
+                plugIn.HeadSet.MuteOff();
+            }
+
+            Assert.Equal(Enumerable.Repeat(new[] { HeadSetEvent.EventMuteOn, HeadSetEvent.EventMuteOff }, 5).SelectMany(pair => pair).ToArray(), plugIn.Next(10));
+            Assert.DoesNotMatch(@"resMsg = <\?xml[^\n]*<\?xml", Host.Trace(since));
         }
 
         [Fact]
@@ -224,6 +241,22 @@ namespace Tests
             plugIn.HeadSet.DeviceChanged("1395", "A0B1");
             plugIn.HeadSet.MuteOff();
             Assert.Equal(HeadSetEvent.EventMuteOff, plugIn.Next());
+
+            // The SDK closing the connection as it ends is recovered from too; what is asked meanwhile fails
+            since = Host.TraceLength;
+            Process.GetProcessesByName("SenncomSDK").Single().Kill();
+            Host.WaitForTrace(since, "TRACE Disconnected");
+            plugIn.HeadSet.MuteOff();
+            Assert.Equal(HeadSetEvent.ActionError, plugIn.Next());
+            Host.WaitForTrace(since, "Event = AckSFLoggedIn");
+            plugIn.AssertQuiet();
+            plugIn.HeadSet.MuteOff();
+            Assert.Equal(HeadSetEvent.EventMuteOff, plugIn.Next());
+        }
+
+        private static T Read<T>(string xml)
+        {
+            return (T)new XmlSerializer(typeof(T)).Deserialize(new StringReader(xml));
         }
 
         [Fact]
