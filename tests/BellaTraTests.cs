@@ -254,11 +254,6 @@ namespace Tests
             Assert.Equal(HeadSetEvent.EventMuteOff, plugIn.Next());
         }
 
-        private static T Read<T>(string xml)
-        {
-            return (T)new XmlSerializer(typeof(T)).Deserialize(new StringReader(xml));
-        }
-
         [Fact]
         public void The_SDK_port_comes_from_its_config_file()
         {
@@ -279,6 +274,11 @@ namespace Tests
                 File.Delete(config);
                 listener.Stop();
             }
+        }
+
+        private static T Read<T>(string xml)
+        {
+            return (T)new XmlSerializer(typeof(T)).Deserialize(new StringReader(xml));
         }
 
         [DllImport("libc")]
