@@ -68,7 +68,7 @@ namespace HeadSets.Fenlanix
 
         #region static
         // 正規表現（vid pid）
-        private static readonly Regex reg = new Regex("vid_(?<vendorId>[0-9a-f]*?)&pid_(?<productId>[0-9a-f]*?)&", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex devicePathRegex = new Regex("vid_(?<vendorId>[0-9a-f]*?)&pid_(?<productId>[0-9a-f]*?)&", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         #endregion
 
         #region variable
@@ -82,7 +82,7 @@ namespace HeadSets.Fenlanix
         private bool initialized;
 
         // SDK処理起動リトライ
-        private int SdkExeRecovery;
+        private int sdkExecRetryCnt;
 
         // XMLメッセージ区切り正規表現
         private readonly Regex xmlSplitter = new Regex(@"(?=\<\?xml)");
@@ -179,7 +179,7 @@ namespace HeadSets.Fenlanix
             }
 
             // Fenlanixフォルダ作成
-            if (!CreatetFenlanixFolder())
+            if (!CreateFenlanixFolder())
             {
                 OnHeadSetEventOccurred(HeadSetEvent.InitializeError);
                 return -1;
@@ -196,10 +196,10 @@ namespace HeadSets.Fenlanix
         }
 
         //Fenlanixフォルダを作成
-        private static bool CreatetFenlanixFolder()
+        private static bool CreateFenlanixFolder()
         {
             bool ret = false;
-            Logging.WriteTrace(Tag, "CreatetFenlanixFolder");
+            Logging.WriteTrace(Tag, "CreateFenlanixFolder");
 
             try
             {
@@ -552,10 +552,10 @@ namespace HeadSets.Fenlanix
                 {
                     using (var reader = new StringReader(msg))
                     {
-                        var log = new XmlDocument();
-                        log.Load(reader);
+                        var document = new XmlDocument();
+                        document.Load(reader);
 
-                        eventName = log.DocumentElement.LocalName;
+                        eventName = document.DocumentElement.LocalName;
                     }
                 }
                 catch (Exception e)
@@ -923,9 +923,9 @@ namespace HeadSets.Fenlanix
                 // The pattern needs a trailing '&' after the pid, so a path such as the one built
                 // in ActDeviceChanged, which ends right after the pid, yields empty groups and
                 // false.
-                Match trueTypeMatch = reg.Match(devicePath);
-                string vid = trueTypeMatch.Groups[VendorId].Value.ToUpper(CultureInfo.InvariantCulture);
-                string pid = trueTypeMatch.Groups[ProductId].Value.ToUpper(CultureInfo.InvariantCulture);
+                Match pathMatch = devicePathRegex.Match(devicePath);
+                string vid = pathMatch.Groups[VendorId].Value.ToUpper(CultureInfo.InvariantCulture);
+                string pid = pathMatch.Groups[ProductId].Value.ToUpper(CultureInfo.InvariantCulture);
 
                 // vid/pidが取得できるなら判定
                 if (!string.IsNullOrEmpty(vid) && !string.IsNullOrEmpty(pid))
@@ -1160,7 +1160,7 @@ namespace HeadSets.Fenlanix
         private static int GetSDKPort()
         {
             Logging.WriteTrace(Tag, "GetSDKPort");
-            int SdkPortNumber = SdkPortNo;
+            int sdkPortNumber = SdkPortNo;
 
             try
             {
@@ -1172,7 +1172,7 @@ namespace HeadSets.Fenlanix
                     {
                         // SDKName、SDKPathでConfig内容を設定する
                         // 見つからない場合はデフォルト値のポート番号を設定する
-                        SdkPortNumber = fs.ToXml<SEComSFSdk>().PortNumber;
+                        sdkPortNumber = fs.ToXml<SEComSFSdk>().PortNumber;
                     }
                 }
             }
@@ -1182,7 +1182,7 @@ namespace HeadSets.Fenlanix
                 Logging.WriteTrace(Tag, e.Message);
             }
 
-            return SdkPortNumber;
+            return sdkPortNumber;
         }
 
         //SDK起動確認
@@ -1199,17 +1199,17 @@ namespace HeadSets.Fenlanix
                 retryCnt = FenlanixSDKRetryCnt.DefaultValue;
             }
 
-            // SdkExeRecovery is a field, so failures add up across calls and reset only on a
+            // sdkExecRetryCnt is a field, so failures add up across calls and reset only on a
             // success. With the default of 3, three failed starts in total, even across
             // recoveries, make every later call fail at once without trying.
-            while (retryCnt > SdkExeRecovery)
+            while (retryCnt > sdkExecRetryCnt)
             {
-                Logging.WriteTrace(Tag, "SDKExecRetryCnt:" + SdkExeRecovery);
+                Logging.WriteTrace(Tag, "SDKExecRetryCnt:" + sdkExecRetryCnt);
 
                 if (StartSDK() == 0)
                 {
                     // リトライ回数初期化(もう一回、起動リトライ判断が出た場合でもトータルで見る恰好)
-                    SdkExeRecovery = 0;
+                    sdkExecRetryCnt = 0;
 
                     // 起動状態良好なのでそのまま抜ける(SDK起動チェックと子プロセスでのリカバリ起動判断を分ける)
                     Logging.WriteTrace(Tag, "SDK Exec:OK");
@@ -1217,11 +1217,11 @@ namespace HeadSets.Fenlanix
                 }
 
                 Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "SDK Exec:NG");
-                SdkExeRecovery++;
+                sdkExecRetryCnt++;
             }
 
             // リトライ回数が実行回数より多い場合は起動失敗で終了する（SDKのリカバリしない限り復旧しないのでシステム毎死して復旧を依頼する）
-            if (SdkExeRecovery >= retryCnt)
+            if (sdkExecRetryCnt >= retryCnt)
             {
                 Logging.WriteError(Tag, (int)ErrorCode.FenlanixInitializingSdkError, "FenlanixSDKRetryCntOver");
                 return -1;
@@ -1297,9 +1297,9 @@ namespace HeadSets.Fenlanix
             try
             {
                 //StartSDKでSDKがHeadSetupProに切り替えることがあるのでその対処
-                Process[] p1 = Process.GetProcessesByName(SdkExeName);
-                Process[] p2 = Process.GetProcessesByName(HeadSetupProName);
-                if (p1.Length != 0 || p2.Length != 0)
+                Process[] sdkProcesses = Process.GetProcessesByName(SdkExeName);
+                Process[] headSetupProProcesses = Process.GetProcessesByName(HeadSetupProName);
+                if (sdkProcesses.Length != 0 || headSetupProProcesses.Length != 0)
                 {
                     sdkExec = true;
                 }
@@ -1427,23 +1427,23 @@ namespace HeadSets.Fenlanix
         }
         #endregion
 
-        #region SSH eventMethod
+        #region SocketLib eventMethod
         // 切断要求
         private void Disconnected(object sender, EventArgs args)
         {
             Logging.WriteTrace(Tag, "Disconnected");
 
             // DisConnectはソケットが切断された場合、Terminateはソケットは切断されないけれど切った場合に発生する
-            int interCount = FenlanixFinalizeInterval.Value;
+            int finalizeInterval = FenlanixFinalizeInterval.Value;
 
             // 不正な場合は初期値を入れる
-            if (interCount < 0)
+            if (finalizeInterval < 0)
             {
-                interCount = FenlanixFinalizeInterval.DefaultValue;
+                finalizeInterval = FenlanixFinalizeInterval.DefaultValue;
             }
 
             // 次のSDK起動まで待機
-            Thread.Sleep(interCount);
+            Thread.Sleep(finalizeInterval);
 
             // Recovery Send Start
             if (InitializeSDK(Mode.RECOVERY) != 0)

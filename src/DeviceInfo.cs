@@ -34,17 +34,17 @@ namespace HeadSets.Fenlanix
         /// </summary>
         public string GetHeadsetPath()
         {
-            string HeadsetPath = string.Empty;
+            string headsetPath = string.Empty;
 
             // The path stays empty unless both ids are set, so callers get an empty string rather
             // than a half-built path.
             if (!string.IsNullOrEmpty(this.VendorId) && !string.IsNullOrEmpty(this.ProductId))
             {
                 // For example, VendorId "ABCD" and ProductId "1234" give "vid_ABCD&pid_1234".
-                HeadsetPath = @"vid_" + this.VendorId + "&pid_" + this.ProductId;
+                headsetPath = @"vid_" + this.VendorId + "&pid_" + this.ProductId;
             }
 
-            return HeadsetPath;
+            return headsetPath;
         }
     }
 }
