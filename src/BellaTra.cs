@@ -68,7 +68,7 @@ namespace HeadSets.Fenlanix
 
         #region static
         // 正規表現（vid pid）
-        private static readonly Regex devicePathRegex = new Regex("vid_(?<vendorId>[0-9a-f]*?)&pid_(?<productId>[0-9a-f]*?)&", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex devicePathRegex = new Regex(DevicePathPattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
         #endregion
 
         #region variable
@@ -203,7 +203,7 @@ namespace HeadSets.Fenlanix
 
             try
             {
-                string fenlanixPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Fenlanix";
+                string fenlanixPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\" + SdkFolder;
                 Logging.WriteTrace(Tag, "FenlanixFolder:" + fenlanixPath);
 
                 if (!Directory.Exists(fenlanixPath))
@@ -711,7 +711,7 @@ namespace HeadSets.Fenlanix
                         OnHeadSetEventOccurred(HeadSetEvent.EventCallEnded);
                         break;
                     // HS ミュートON
-                    case "AckMuteHeadset":
+                    case FenlanixEventKey.AckMuteHeadSet:
                         if (DeserializeAck<AckMuteHeadSet>(msg, out errMsg) == null)
                         {
                             ActError(ErrorCode.FenlanixAckError, errMsg);
@@ -722,7 +722,7 @@ namespace HeadSets.Fenlanix
                         OnHeadSetEventOccurred(HeadSetEvent.EventMuteOn);
                         break;
                     // HS ミュートOFF
-                    case "AckUnmuteHeadset":
+                    case FenlanixEventKey.AckUnmuteHeadSet:
                         if (DeserializeAck<AckUnmuteHeadSet>(msg, out errMsg) == null)
                         {
                             ActError(ErrorCode.FenlanixAckError, errMsg);
@@ -1072,7 +1072,7 @@ namespace HeadSets.Fenlanix
             {
                 // SDK実行パスの取得
                 string sdkPath = GetSDKPath();
-                sdkExePathName = sdkPath + @"\SenncomSDK.exe";
+                sdkExePathName = sdkPath + @"\" + SdkExeName + ".exe";
                 Logging.WriteTrace(Tag, "SDK EXE:" + sdkExePathName);
 
                 // SDK実行確認（無ければ起動）
@@ -1153,7 +1153,7 @@ namespace HeadSets.Fenlanix
             Logging.WriteTrace(Tag, "GetSDKPath");
 
             // Installパスの返し
-            return Application.StartupPath + @"\FenlanixSDK";
+            return Application.StartupPath + @"\" + SdkExeFolder;
         }
 
         // SDKの使用ポート取得
@@ -1164,7 +1164,7 @@ namespace HeadSets.Fenlanix
 
             try
             {
-                string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Fenlanix\SDKCore\config.dat";
+                string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\" + SdkConfigFolder + @"\" + SdkConfigFile;
 
                 if (File.Exists(path))
                 {
@@ -1373,7 +1373,7 @@ namespace HeadSets.Fenlanix
             {
                 // SDK実行パスの取得
                 string sdkPath = GetSDKPath();
-                sdkExePathName = sdkPath + @"\SenncomSDK.exe";
+                sdkExePathName = sdkPath + @"\" + SdkExeName + ".exe";
                 Process[] procTasks = Process.GetProcessesByName(SdkExeName);
 
                 for (int i = 0; i < procTasks.Length; i++)

@@ -69,7 +69,7 @@ namespace HeadSets.Fenlanix
             this.ServerIPEndPoint = new IPEndPoint(IPAddress.Loopback, this.Port);
             if (this.ServerIPEndPoint == null)
             {
-                Logging.WriteError(BellaTra.Tag, 1000, "ServerIPEndPoint is null");
+                Logging.WriteError(BellaTra.Tag, (int)ErrorCode.FenlanixInitializingSdkError, "ServerIPEndPoint is null");
                 return false;
             }
 
@@ -77,7 +77,7 @@ namespace HeadSets.Fenlanix
             this.Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             if (this.Socket == null)
             {
-                Logging.WriteError(BellaTra.Tag, 1000, "Socket is null");
+                Logging.WriteError(BellaTra.Tag, (int)ErrorCode.FenlanixInitializingSdkError, "Socket is null");
                 return false;
             }
 
@@ -125,7 +125,7 @@ namespace HeadSets.Fenlanix
             {
                 if (this.Socket == null)
                 {
-                    Logging.WriteError(BellaTra.Tag, 1001, "Socket is Null");
+                    Logging.WriteError(BellaTra.Tag, (int)ErrorCode.FenlanixCreatingSockError, "Socket is Null");
                     return ConnectError.ERROR;
                 }
 
@@ -186,7 +186,7 @@ namespace HeadSets.Fenlanix
             }
             catch (Exception e)
             {
-                Logging.WriteError(BellaTra.Tag, 1001, e.Message);
+                Logging.WriteError(BellaTra.Tag, (int)ErrorCode.FenlanixCreatingSockError, e.Message);
             }
         }
 
@@ -209,7 +209,7 @@ namespace HeadSets.Fenlanix
             }
             catch (Exception e)
             {
-                Logging.WriteError(BellaTra.Tag, 1001, e.Message);
+                Logging.WriteError(BellaTra.Tag, (int)ErrorCode.FenlanixCreatingSockError, e.Message);
                 return false;
             }
 
@@ -243,7 +243,7 @@ namespace HeadSets.Fenlanix
             }
             catch (Exception e)
             {
-                Logging.WriteError(BellaTra.Tag, 1001, e.Message);
+                Logging.WriteError(BellaTra.Tag, (int)ErrorCode.FenlanixCreatingSockError, e.Message);
                 return false;
             }
             return true;
@@ -273,7 +273,7 @@ namespace HeadSets.Fenlanix
                         catch (Exception e)
                         {
                             // A socket that is not connected, as while recovering, fails here
-                            Logging.WriteError(BellaTra.Tag, 1003, e.Message);
+                            Logging.WriteError(BellaTra.Tag, (int)ErrorCode.FenlanixTimeoutError, e.Message);
                             SendErrored?.Invoke(this, new EventArgs());
                             return;
                         }
@@ -281,7 +281,7 @@ namespace HeadSets.Fenlanix
                         // a send that never completes times out here.
                         if (!sendComplete.WaitOne(this.SendTimeout))
                         {
-                            Logging.WriteError(BellaTra.Tag, 1003, "SendTimeout");
+                            Logging.WriteError(BellaTra.Tag, (int)ErrorCode.FenlanixTimeoutError, "SendTimeout");
                             SendErrored?.Invoke(this, new EventArgs());
                         }
                         // Keeps a gap of SendInterval milliseconds after each send before the
@@ -293,7 +293,7 @@ namespace HeadSets.Fenlanix
             }
             catch (Exception e)
             {
-                Logging.WriteError(BellaTra.Tag, 1003, e.Message);
+                Logging.WriteError(BellaTra.Tag, (int)ErrorCode.FenlanixTimeoutError, e.Message);
                 SendErrored?.Invoke(this, new EventArgs());
             }
         }
@@ -311,7 +311,7 @@ namespace HeadSets.Fenlanix
             }
             catch (Exception e)
             {
-                Logging.WriteError(BellaTra.Tag, 1003, e.Message);
+                Logging.WriteError(BellaTra.Tag, (int)ErrorCode.FenlanixTimeoutError, e.Message);
                 SendErrored?.Invoke(this, new EventArgs());
                 sendComplete.Set();
             }
