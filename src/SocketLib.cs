@@ -238,7 +238,6 @@ namespace HeadSets.Fenlanix
                         lsock.Shutdown(SocketShutdown.Both);
                     }
                     lsock.Dispose();
-                    lsock = null;
                 }
             }
             catch (Exception e)
@@ -326,8 +325,7 @@ namespace HeadSets.Fenlanix
             {
                 if (this.Socket == null) return;
 
-                int ret = -1;
-                ret = sock.EndReceive(asyncResult);
+                int ret = sock.EndReceive(asyncResult);
 
                 // A zero-byte read means the peer closed the connection, which raises Disconnected
                 // as a reset does.

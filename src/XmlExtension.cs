@@ -68,7 +68,7 @@ namespace HeadSets.Fenlanix
             // would generate a new assembly, so each type is built once and reused.
             if (!xmlSerializers.TryGetValue(type, out xmlSerializer))
             {
-                var importer = new System.Xml.Serialization.XmlReflectionImporter();
+                var importer = new XmlReflectionImporter();
                 xmlSerializer = new XmlSerializer(importer.ImportTypeMapping(type));
                 xmlSerializers[type] = xmlSerializer;
             }
